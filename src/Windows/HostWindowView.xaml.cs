@@ -25,6 +25,12 @@ namespace Obrotro.LTSRAssistant.UI.Windows
             MouseLeftButtonDown += (c, e) => DragMove();
             this.DataContext = new HostWindowViewModel();
         }
+
+        /// <summary>
+        /// The shown page's view model becomes the current one, for Next, Back and Cancel.
+        /// </summary>
+        private void PageFrame_Navigated(object sender, System.Windows.Navigation.NavigationEventArgs e) =>
+            ((HostWindowViewModel)DataContext).CurrentPageViewModel = (e.Content as FrameworkElement)?.DataContext as PageViewModelBase;
     }
 
     /// <summary>
