@@ -152,7 +152,7 @@ namespace Obrotro.LTSRAssistant.UI.Models
                     }
                 }
             }
-            catch (PingException exception)
+            catch (Exception exception) when (exception is PingException || exception is System.Net.Sockets.SocketException)
             {
                 throw new GenericLTSRAssistantException(
                     string.Format(Message.Machine_PingFailed, name, (exception.InnerException ?? exception).Message), exception);

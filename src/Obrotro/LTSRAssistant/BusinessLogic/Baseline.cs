@@ -17,7 +17,7 @@ namespace Obrotro.LTSRAssistant.BusinessLogic
 
         internal Baseline()
         {
-            string file = Path.Combine(Path.GetDirectoryName(typeof(Baseline).Assembly.Location), "Baseline.xml");
+            string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Baseline.xml");
             mVersions = XDocument.Load(file).Root.Elements("Component")
                 .ToDictionary(c => (string)c.Attribute("Type"), c => (string)c.Attribute("Version"));
         }
