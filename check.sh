@@ -9,9 +9,9 @@ if ! command -v mono >/dev/null; then
 fi
 dotnet build stubs/SiteStandIn
 dotnet build tests
-dotnet stubs/SiteStandIn/bin/Debug/net10.0/SiteStandIn.dll --contentRoot stubs/SiteStandIn > stubs/SiteStandIn/standin.log 2>&1 &
+dotnet stubs/SiteStandIn/bin/Debug/net10.0/SiteStandIn.dll --contentRoot "$PWD/stubs/SiteStandIn" > stubs/SiteStandIn/standin.log 2>&1 &
 standin=$!
-trap 'kill $standin' EXIT
+trap 'kill $standin 2>/dev/null || true' EXIT
 for attempt in $(seq 60); do
     (echo > /dev/tcp/127.0.0.1/18080) 2>/dev/null && break
     sleep 0.5
