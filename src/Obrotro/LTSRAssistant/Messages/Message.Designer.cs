@@ -381,15 +381,6 @@ namespace Obrotro.LTSRAssistant.Messages {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to New entry.
-        /// </summary>
-        public static string ComponentsPage_NewEntry_Title {
-            get {
-                return ResourceManager.GetString("ComponentsPage_NewEntry_Title", resourceCulture);
-            }
-        }
-        
-        /// <summary>
         ///   Looks up a localized string similar to Component.
         /// </summary>
         public static string ComponentsPage_Component {
