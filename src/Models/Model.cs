@@ -167,7 +167,7 @@ namespace Obrotro.LTSRAssistant.UI.Models
             Dictionary<string, string> components;
             try
             {
-                components = SiteClient.GetComponents(new Uri("http://" + DeliveryController + "/components"));
+                components = SiteClient.GetComponents(ControllerComponentsUri(DeliveryController));
             }
             catch (Exception exception) when (exception is WebException || exception is XmlException)
             {
@@ -289,7 +289,7 @@ namespace Obrotro.LTSRAssistant.UI.Models
             if (!string.IsNullOrEmpty(DeliveryController))
             {
                 string controller = DeliveryController;
-                targets.Add((controller, Baseline.DeliveryController, true, () => SiteClient.GetComponents(new Uri("http://" + controller + "/components"))));
+                targets.Add((controller, Baseline.DeliveryController, true, () => SiteClient.GetComponents(ControllerComponentsUri(controller))));
             }
             foreach (var entry in BaselineComponents)
             {
@@ -375,6 +375,11 @@ namespace Obrotro.LTSRAssistant.UI.Models
         }
 
         #endregion
+
+        /// <summary>
+        /// The controller's components request; port 80 when the admin address names none.
+        /// </summary>
+        private static Uri ControllerComponentsUri(string adminAddress) => new Uri("http://" + adminAddress + "/components");
 
         private static KeyValuePair<string, Uri> Page(string title, string view) =>
             new KeyValuePair<string, Uri>(title, new Uri("/Pages/" + view + ".xaml", UriKind.Relative));
