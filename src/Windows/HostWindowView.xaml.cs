@@ -27,6 +27,12 @@ namespace Obrotro.LTSRAssistant.UI.Windows
         }
 
         /// <summary>
+        /// Only CurrentPageUri moves the wizard: the frame's own Back, Forward and Refresh are cancelled.
+        /// </summary>
+        private void PageFrame_Navigating(object sender, System.Windows.Navigation.NavigatingCancelEventArgs e) =>
+            e.Cancel = e.NavigationMode != System.Windows.Navigation.NavigationMode.New;
+
+        /// <summary>
         /// The shown page's view model becomes the current one, for Next, Back and Cancel.
         /// </summary>
         private void PageFrame_Navigated(object sender, System.Windows.Navigation.NavigationEventArgs e) =>
