@@ -18,9 +18,14 @@ namespace Obrotro.LTSRAssistant.BusinessLogic
         internal Baseline()
         {
             string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Baseline.xml");
-            mVersions = XDocument.Load(file).Root.Elements("Component")
-                .ToDictionary(c => (string)c.Attribute("Type"), c => (string)c.Attribute("Version"));
+            mVersions = ReadVersions(XDocument.Load(file).Root);
         }
+
+        /// <summary>
+        /// A list of Component elements, as Baseline.xml and the hosts write it: type → version.
+        /// </summary>
+        internal static Dictionary<string, string> ReadVersions(XElement list) =>
+            list.Elements("Component").ToDictionary(c => (string)c.Attribute("Type"), c => (string)c.Attribute("Version"));
 
         internal string RequiredVersion(string type) => mVersions[type];
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Security;
 using System.Text;
@@ -55,8 +54,7 @@ namespace Obrotro.LTSRAssistant.BusinessLogic
         /// The components a host lists: type → version.
         /// </summary>
         internal static Dictionary<string, string> GetComponents(Uri uri) =>
-            XDocument.Parse(Send("GET", uri)).Root.Elements("Component")
-                .ToDictionary(c => (string)c.Attribute("Type"), c => (string)c.Attribute("Version"));
+            Baseline.ReadVersions(XDocument.Parse(Send("GET", uri)).Root);
 
         internal static HttpStatusCode? StatusOf(WebException exception) =>
             (exception.Response as HttpWebResponse)?.StatusCode;
