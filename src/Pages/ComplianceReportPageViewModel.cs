@@ -182,6 +182,8 @@ namespace Obrotro.LTSRAssistant.UI.Pages
             {
                 Application.Current.Dispatcher.Invoke(new Action(delegate
                 {
+                    // Re-enabled here, since an earlier scan without a package disabled it.
+                    (UploadReportCmd as RelayCommand).IsEnabled = true;
                     UploadReport();
                 }));
             }

@@ -377,6 +377,17 @@ namespace Obrotro.LTSRAssistant.UI.Pages
         private void EntryOk()
         {
             DisplayableMessages.PostMessage(@"EntryMachineConnection", "Testing connection ...", DisplayableMessageQueue.SeverityLevel.Progress);
+            // The entry is read once here, and Ok and Cancel stay off until the test ends, so the
+            // entry tested is the one saved, once.
+            mIsEntryTesting = true;
+            ((RelayCommand)EntryCancelCmd).IsEnabled = false;
+            UpdateEntryOkCmdStatus();
+            string machine = EntryMachine;
+            MachineType component = EntryComponent.Value;
+            string userName = EntryUserName;
+            SecureString password = EntryPassword;
+            bool isNewEntry = IsNewEntry;
+            MachineComponent selected = SelectedMachineComponent;
                 // The connection test runs off the UI thread; every UI update inside goes through
                 // the Dispatcher.
                 new System.Action(() =>
@@ -384,15 +395,15 @@ namespace Obrotro.LTSRAssistant.UI.Pages
                     try
                     {
                         // Ping machine
-                        if (EntryComponent.Value.Equals(MachineType.XenServer))
+                        if (component.Equals(MachineType.XenServer))
                         {
                             // A XenServer is tested by connecting with the entered credentials and
                             // disconnecting; other components are only pinged.
-                            new XenServerTester(EntryMachine, EntryUserName, EntryPassword).DisconnectXenServer();
+                            new XenServerTester(machine, userName, password).DisconnectXenServer();
                         }
                         else
                         {
-                            Model.PingMachine(EntryMachine);
+                            Model.PingMachine(machine);
                         }
                         System.Windows.Application.Current.Dispatcher.Invoke(new System.Action(() => DisplayableMessages.RemoveMessage(@"EntryMachineConnection")));
                     }
@@ -417,11 +428,11 @@ namespace Obrotro.LTSRAssistant.UI.Pages
 
                     try
                     {
-                        if (IsNewEntry)
+                        if (isNewEntry)
                         {
                             // The model Add runs on the worker thread; only the collection update
                             // is marshalled to the UI thread.
-                            Models.Model.IMachineComponent machineComponent = mMachineComponents.Add(EntryMachine, EntryComponent.Value, EntryUserName, EntryPassword);
+                            Models.Model.IMachineComponent machineComponent = mMachineComponents.Add(machine, component, userName, password);
                             System.Windows.Application.Current.Dispatcher.Invoke(new System.Action(() =>
                                 MachineComponentCollection.Add(new MachineComponent(machineComponent))));
                         }
@@ -432,14 +443,14 @@ namespace Obrotro.LTSRAssistant.UI.Pages
                                 // A negative index means the old entry was not found, and the view
                                 // collection is left unchanged.
                                 int index = mMachineComponents.Replace(
-                                SelectedMachineComponent.Machine, SelectedMachineComponent.Component, SelectedMachineComponent.UserName, SelectedMachineComponent.Password,
-                                EntryMachine, EntryComponent.Value, EntryUserName, EntryPassword);
+                                selected.Machine, selected.Component, selected.UserName, selected.Password,
+                                machine, component, userName, password);
                                 if (index >= 0)
                                 {
-                                    MachineComponentCollection[index].Machine = EntryMachine;
-                                    MachineComponentCollection[index].Component = EntryComponent.Value;
-                                    MachineComponentCollection[index].UserName = EntryUserName;
-                                    MachineComponentCollection[index].Password = EntryPassword;
+                                    MachineComponentCollection[index].Machine = machine;
+                                    MachineComponentCollection[index].Component = component;
+                                    MachineComponentCollection[index].UserName = userName;
+                                    MachineComponentCollection[index].Password = password;
                                 }
                             }));
                             // A replace that changes no property raises no notification, so force an update of the selected entry.
@@ -464,7 +475,12 @@ namespace Obrotro.LTSRAssistant.UI.Pages
                         }));
                     }
                 }
-            ).BeginInvoke(null, null);
+            ).BeginInvoke(result => System.Windows.Application.Current.Dispatcher.Invoke(new System.Action(() =>
+            {
+                mIsEntryTesting = false;
+                ((RelayCommand)EntryCancelCmd).IsEnabled = true;
+                UpdateEntryOkCmdStatus();
+            })), null);
         }
 
         private void EntryCancel()
@@ -475,8 +491,8 @@ namespace Obrotro.LTSRAssistant.UI.Pages
         }
 
         /// <summary>
-        /// Ok is enabled only for a valid, non-empty machine with a chosen component and, when
-        /// editing, only if something differs from the selected entry.
+        /// Ok is enabled only while no connection test runs, for a valid, non-empty machine with a
+        /// chosen component and, when editing, only if something differs from the selected entry.
         /// </summary>
         private void UpdateEntryOkCmdStatus()
         {
@@ -494,7 +510,8 @@ namespace Obrotro.LTSRAssistant.UI.Pages
             }
 
             ((RelayCommand)EntryOkCmd).IsEnabled =
-                !mEntryMachineInvalid
+                !mIsEntryTesting
+                && !mEntryMachineInvalid
                 && !string.IsNullOrEmpty(EntryMachine)
                 && EntryComponent.HasValue
                 && (
@@ -523,6 +540,7 @@ namespace Obrotro.LTSRAssistant.UI.Pages
         MachineType? mEntryComponent = null;
         MachineComponent mSelectedMachineComponent;
         bool mEntryMachineInvalid = false;
+        bool mIsEntryTesting;
         string mXenServerVisibility;
         string mPopDialogTitle;
         string mMachineNameHeader;

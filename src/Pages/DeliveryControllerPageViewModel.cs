@@ -98,7 +98,11 @@ namespace Obrotro.LTSRAssistant.UI.Pages
         private void TestConnection()
         {
             (TestConnectionCmd as RelayCommand).IsEnabled = false;
+            NextEnabled = false;
             BackEnabled = false;
+            // A result is shown only if the address is still the one tested; an edit during the
+            // test has already set the page's state for the new address.
+            string address = Model.DeliveryController;
             DisplayableMessages.PostMessage("DeliveryController", Message.DeliveryControllerPage_TestConnProgress, DisplayableMessageQueue.SeverityLevel.Progress);
 
             // Runs on a thread-pool thread; every UI change inside must go through the dispatcher.
@@ -107,19 +111,26 @@ namespace Obrotro.LTSRAssistant.UI.Pages
                 try
                 {
                     // Only GenericLTSRAssistantException is caught; any other exception skips the
-                    // failure message but the finally block still re-enables the buttons.
+                    // failure message but the finally block still re-enables Back, and Test while the
+                    // address is unchanged.
                     Model.TestDeliveryControllerConnection();
 
                     Application.Current.Dispatcher.Invoke(delegate
                     {
-                        ConnectionIsVerified();
+                        if (Model.DeliveryController == address)
+                        {
+                            ConnectionIsVerified();
+                        }
                     });
                 }
                 catch (GenericLTSRAssistantException ex)
                 {
                     Application.Current.Dispatcher.Invoke(delegate
                     {
-                        ConnectionIsFailed(ex.Message);
+                        if (Model.DeliveryController == address)
+                        {
+                            ConnectionIsFailed(ex.Message);
+                        }
                     });
                 }
                 finally
@@ -127,7 +138,10 @@ namespace Obrotro.LTSRAssistant.UI.Pages
                     Application.Current.Dispatcher.Invoke(delegate
                     {
                         BackEnabled = true;
-                        (TestConnectionCmd as RelayCommand).IsEnabled = true;
+                        if (Model.DeliveryController == address)
+                        {
+                            (TestConnectionCmd as RelayCommand).IsEnabled = true;
+                        }
                     });
                 }
             };
