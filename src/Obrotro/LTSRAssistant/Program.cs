@@ -62,7 +62,7 @@ namespace Obrotro.LTSRAssistant
             // The exception handler is enabled only when the required runtime is present; the
             // result is not used here.
             TryInitializeAndEnableExceptionHandler();
-            int mutexWaitExitCode = 0;
+            int mutexWaitTimeout = 0;
 
             try
             {
@@ -72,7 +72,7 @@ namespace Obrotro.LTSRAssistant
                 {
                     // A zero timeout makes this a non-blocking test: a second copy shows a message
                     // and exits instead of waiting.
-                    if (!runOnceMutex.WaitOne(mutexWaitExitCode, false))
+                    if (!runOnceMutex.WaitOne(mutexWaitTimeout, false))
                     {
                         var mesg = String.Format(Message.Application_Already_Running, Message.ApplicationName);
                         MessageBox.Show(mesg, Message.ApplicationName, MessageBoxButtons.OK);
@@ -166,7 +166,7 @@ namespace Obrotro.LTSRAssistant
 
                     // Closing the window without confirming leaves DialogResult false or null,
                     // which aborts the connection.
-                    e.AbortConnection = window.DialogResult == true ? false : true;                    
+                    e.AbortConnection = window.DialogResult != true;                    
                 });
 
             // We need to set the apartment state to STA in order for the window's ShowDialog to work.
@@ -187,10 +187,9 @@ namespace Obrotro.LTSRAssistant
         {
             // Detect processor architecture
             var currentProcessorArchitecture = CommonUtils.GetProcessorArchitecture();
-            bool isExceptionHandlerEnabled = false;
 
             // Detect 64-bit OS
-            isExceptionHandlerEnabled = currentProcessorArchitecture == GalretiaProcessorArchitecture.x64
+            bool isExceptionHandlerEnabled = currentProcessorArchitecture == GalretiaProcessorArchitecture.x64
                                             ? DependencyUtilities.IsVS2013RedistInstalled(
                                                 64, currentProcessorArchitecture)
                                             : currentProcessorArchitecture == GalretiaProcessorArchitecture.x32
