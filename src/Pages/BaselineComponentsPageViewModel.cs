@@ -30,15 +30,15 @@ namespace Obrotro.LTSRAssistant.UI.Pages
             // during construction.
             new Action(() =>
             {
-                foreach (MachineComponent temp in MachineComponentCollection)
+                foreach (MachineComponent machineComponent in MachineComponentCollection)
                 {
                     // A XenServer entry needs both a user name and a non-empty password; missing
                     // either triggers the edit dialog.
-                    if (temp.Component == MachineType.XenServer && (string.IsNullOrEmpty(temp.UserName) || (temp.Password == null || temp.Password.Length == 0)))
+                    if (machineComponent.Component == MachineType.XenServer && (string.IsNullOrEmpty(machineComponent.UserName) || (machineComponent.Password == null || machineComponent.Password.Length == 0)))
                     {
                         Application.Current.Dispatcher.Invoke(new Action(() =>
                         {
-                            SelectedMachineComponent = temp;
+                            SelectedMachineComponent = machineComponent;
                             PopDialogTitle = Message.EditXenServerCredentialTxt;
                             Edit();
                         }));

@@ -314,10 +314,10 @@ namespace Obrotro.LTSRAssistant.UI.Pages
         {
             for (int index = MachineComponentCollection.Count - 1; index >= 0; index--)
             {
-                MachineComponent temp = MachineComponentCollection[index];
-                if (temp.IsSelected)
+                MachineComponent machineComponent = MachineComponentCollection[index];
+                if (machineComponent.IsSelected)
                 {
-                    mMachineComponents.Remove(temp.Machine, temp.Component, temp.UserName, temp.Password);
+                    mMachineComponents.Remove(machineComponent.Machine, machineComponent.Component, machineComponent.UserName, machineComponent.Password);
                     MachineComponentCollection.RemoveAt(index);
                 }
             }
@@ -407,13 +407,12 @@ namespace Obrotro.LTSRAssistant.UI.Pages
                         }
                         System.Windows.Application.Current.Dispatcher.Invoke(new System.Action(() => DisplayableMessages.RemoveMessage(@"EntryMachineConnection")));
                     }
-                    catch (GenericLTSRAssistantException exclsrass)
+                    catch (GenericLTSRAssistantException exception)
                     {
-                        GenericLTSRAssistantException exception1 = exclsrass;
                         System.Windows.Application.Current.Dispatcher.Invoke(new System.Action(() =>
                             DisplayableMessages.PostMessage(
                                          @"EntryMachineConnection",
-                                         exception1.Message,
+                                         exception.Message,
                                          DisplayableMessageQueue.SeverityLevel.Error)));
                         // A failed test stops here, so the entry is neither saved nor closed and
                         // the error stays visible.
@@ -467,11 +466,11 @@ namespace Obrotro.LTSRAssistant.UI.Pages
                         // other model errors keep it open with a message.
                         System.Windows.Application.Current.Dispatcher.Invoke(new System.Action(() => { IsEntryOn = false; }));
                     }
-                    catch (GenericLTSRAssistantException exception2)
+                    catch (GenericLTSRAssistantException exception)
                     {
                         System.Windows.Application.Current.Dispatcher.Invoke(new System.Action(() =>
                         {
-                            DisplayableMessages.PostMessage(@"EntryMachineExists", exception2.Message, DisplayableMessageQueue.SeverityLevel.Error);
+                            DisplayableMessages.PostMessage(@"EntryMachineExists", exception.Message, DisplayableMessageQueue.SeverityLevel.Error);
                         }));
                     }
                 }
@@ -500,7 +499,7 @@ namespace Obrotro.LTSRAssistant.UI.Pages
             {
                 if (string.IsNullOrEmpty(EntryUserName)
                   || EntryPassword == null
-                  || (EntryPassword != null && EntryPassword.Length < 1)) // username and password must be present for XenServers.
+                  || EntryPassword.Length < 1) // username and password must be present for XenServers.
                 {
                     ((RelayCommand)EntryOkCmd).IsEnabled = false;
                     // XenServer entries without a user name and non-empty password cannot be saved
