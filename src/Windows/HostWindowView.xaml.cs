@@ -40,7 +40,7 @@ namespace Obrotro.LTSRAssistant.UI.Windows
     }
 
     /// <summary>
-    /// HostWindowView模型类
+    /// View model of HostWindowView.
     /// </summary>
     public class HostWindowViewModel : PropertyChangedNotifier
     {
@@ -94,9 +94,9 @@ namespace Obrotro.LTSRAssistant.UI.Windows
 
         private void ShowUpgradeDialog(string dialogTitle, string dialogMessage)
         {
-            VersionCheckWindowView VersionCheckWindow = new VersionCheckWindowView(dialogTitle, dialogMessage);
-            VersionCheckWindow.Owner = Application.Current.MainWindow;
-            VersionCheckWindow.ShowDialog();
+            VersionCheckWindowView versionCheckWindow = new VersionCheckWindowView(dialogTitle, dialogMessage);
+            versionCheckWindow.Owner = Application.Current.MainWindow;
+            versionCheckWindow.ShowDialog();
         }
 
         public Uri CurrentPageUri

@@ -57,23 +57,23 @@ namespace Obrotro.LTSRAssistant.UI.Windows
                 XElement configurationSection = configDoc.Element("configuration");
                 if (configurationSection != null)
                 {
-                    XElement appSettingId = configurationSection.Element("appSettings");
-                    if (appSettingId != null)
+                    XElement appSettings = configurationSection.Element("appSettings");
+                    if (appSettings != null)
                     {
-                        var newSettingId = appSettingId.Descendants("add")
-                            .Select(c => new { c, xAttribute = c.Attribute("key") })
-                            .Where(c => c.xAttribute != null && c.xAttribute.Value.Equals("DoNotShowUpdateDialog"))
-                            .Select(c => c.c);
+                        var matchingSettings = from c in appSettings.Descendants("add")
+                                               let xAttribute = c.Attribute("key")
+                                               where xAttribute != null && xAttribute.Value.Equals("DoNotShowUpdateDialog")
+                                               select c;
 
-                        if (newSettingId.Count() > 0)
+                        if (matchingSettings.Count() > 0)
                         {
                             // bool.ToString writes "True" or "False", which bool.TryParse reads
                             // back.
-                            newSettingId.FirstOrDefault().Attribute("value").Value = value.ToString();
+                            matchingSettings.FirstOrDefault().Attribute("value").Value = value.ToString();
                         }
                         else
                         {
-                            appSettingId.Add(new XElement("add", new XAttribute("key", "DoNotShowUpdateDialog"), new XAttribute("value", value.ToString())));
+                            appSettings.Add(new XElement("add", new XAttribute("key", "DoNotShowUpdateDialog"), new XAttribute("value", value.ToString())));
                         }
                     }
                 }
